@@ -591,9 +591,8 @@ public class DungeonScene : MonoBehaviour {
 				dungeonData.encountMonster (monsterList);
 				transferBattle ();
 			} else {
-				// Range is re-rolled on every loop test, so the group size is not a plain uniform
-				// draw over 1 to 3; it can end after one, two or three monsters.
-				for (int ix = 0; ix < UnityEngine.Random.Range (1, 4); ix++) {
+				int monsterCount = UnityEngine.Random.Range (1, 4);
+				for (int ix = 0; ix < monsterCount; ix++) {
 					monsterList.Add (new MonsterModel (dungeon.monsterList [UnityEngine.Random.Range (0, dungeon.monsterList.Count)]));
 				}
 				dungeonData.encountMonster (monsterList);

@@ -19,6 +19,9 @@ public class GameManager : MonoBehaviour
 {
 	private const int RETRY_CNT = 3; // リトライ回数
 
+	// 時刻を問い合わせるNTPサーバー
+	public string ntpServerName = "ntp.jst.mfeed.ad.jp";
+
 	private static GameManager instance;
 	public GameDataModel nowData = null;
 	public bool isStartGame;
@@ -72,6 +75,8 @@ public class GameManager : MonoBehaviour
 	// Use this for initialization
 	void Start()
 	{
+		// ローカル通知を受け取る
+		SA_Singleton<UM_NotificationController>.instance.OnNotificationReceived += OnLocalNotificationReceived;
 	}
 
 	// Update is called once per frame
@@ -571,7 +576,7 @@ public class GameManager : MonoBehaviour
 	/// <summary>
 	/// モーダルダイアログを作る
 	/// </summary>
-	public ModalDialog createModalDialog(GameObject parentCanvas, GameObject rootObject, GameObject mainContents, string titleStr)
+	public ModalDialog createModalDialog(GameObject parentCanvas, GameObject rootObject, GameObject mainContents, string titleStr = null)
 	{
 		// 最初に一つ生成
 		GameObject dialog = PrefabManager.Instance.GetGameObject(Resources.Load("Prefabs/ModalPanel") as GameObject, Vector3.zero, Quaternion.identity);
@@ -850,7 +855,7 @@ public class GameManager : MonoBehaviour
 				var ntpData2 = new byte[48];
 				//Leap Indicator=0, Version Number=1, Mode=3 (Client Mode)
 				ntpData2[0] = 11; //0x0B
-				udpClient.Send(ntpData2, ntpData2.Length, "ntp.jst.mfeed.ad.jp", 123);
+				udpClient.Send(ntpData2, ntpData2.Length, ntpServerName, 123);
 				var ep2 = new IPEndPoint(IPAddress.Any, 123);
 				var recvBuff2 = Instance.udpClient.Receive(ref ep2);
 				byte[] sendTimeAry2 = { recvBuff2[43], recvBuff2[42], recvBuff2[41], recvBuff2[40] };

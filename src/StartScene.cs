@@ -276,7 +276,7 @@ public class StartScene : MonoBehaviour {
 
 				// だんだん表示していく
 				menuBtn.image.color = new Color (1.0f, 1.0f, 1.0f, menuBtn.image.color.a + 0.02f);
-				startBtn.image.color = new Color (1.0f, 1.0f, 1.0f, menuBtn.image.color.a + 0.02f);
+				startBtn.image.color = new Color (1.0f, 1.0f, 1.0f, startBtn.image.color.a + 0.02f);
 				// The title and start text keep their own RGB, and only their alpha is raised.
 				title.color = new Color (title.color.r, title.color.g, title.color.b, title.color.a + 0.02f);
 				startText.color = new Color (startText.color.r, startText.color.g, startText.color.b, startText.color.a + 0.02f);
