@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace GameTests
+{
+    public class SmokeTests : GameTest
+    {
+        [Fact]
+        public void TitleShowsStartButton()
+        {
+            Assert.Contains("StartScene/startBtn", Screen());
+        }
+    }
+}
