@@ -281,6 +281,7 @@ public class BattleScene : MonoBehaviour
 		partnerModel.addExp(exp);
 		GameManager.Instance.addMoney(gold);
 		dungeonScene.dungeonData.encountMonster(new List<MonsterModel>());
+		dungeonScene.header.setHeaderStatus(partnerModel);
 
 		string levelMessage = string.Empty;
 		if (partnerModel.level > beforeLevel)
@@ -301,6 +302,7 @@ public class BattleScene : MonoBehaviour
 		isBattle = false;
 		partnerModel.setInjury(true);
 		GameManager.Instance.setDungeonData(null);
+		dungeonScene.header.setHeaderStatus(partnerModel);
 		showResult(partnerModel.demiName + "は負傷してしまいました…。\n\n村に撤退します。", () => {
 			SceneManager.Instance.transfer(canvas, "OfficeScene", "2DFantasyArt/background/background_12");
 		});

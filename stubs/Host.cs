@@ -91,7 +91,7 @@ public static class Host
     private static void DestroyNow(UnityEngine.Object obj)
     {
         GameObject go = obj as GameObject;
-        if (go == null)
+        if ((object)go == null)
         {
             var comp = (Component)obj;
             comp.destroyed = true;

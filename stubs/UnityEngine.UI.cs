@@ -49,9 +49,12 @@ namespace UnityEngine.UI
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
+        /// <summary>A click as Unity's event system delivers it: an exception in a handler is logged and the game goes on.</summary>
         internal void Press()
         {
-            if (CanPress) onClick.Invoke();
+            if (!CanPress) return;
+            try { onClick.Invoke(); }
+            catch (System.Exception e) { Debug.LogException(e); }
         }
     }
 
