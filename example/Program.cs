@@ -11,21 +11,26 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        Console.OutputEncoding = new System.Text.UTF8Encoding(false);
+        var stdout = new StreamWriter(Console.OpenStandardOutput(), new System.Text.UTF8Encoding(false)) { AutoFlush = true };
+        return Run(args, Console.In, stdout);
+    }
+
+    public static int Run(string[] args, TextReader input, TextWriter output)
+    {
         string prefs = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-playerprefs.txt");
         Host.Reset(prefs);
         Host.LoadSceneNow("StartScene");
         GameManager.Instance.ntpServerName = "127.0.0.1";
         Host.RunSeconds(2);
-        Console.Write(Host.Print());
+        output.Write(Host.Print());
         List<Button> shown = Host.Buttons();
 
         string line;
-        while ((line = Console.ReadLine()) != null)
+        while ((line = input.ReadLine()) != null)
         {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("//")) continue;
-            Console.WriteLine("> " + line);
+            output.WriteLine("> " + line);
             string[] p = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             try
             {
@@ -42,16 +47,16 @@ public static class Program
                     case "tap": Host.Tap(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f); break;
                     case "wait": Host.RunSeconds(float.Parse(p[1], CultureInfo.InvariantCulture)); break;
                     case "quit": Host.Quit(); return 0;
-                    default: Console.WriteLine("unknown command: " + p[0]); continue;
+                    default: output.WriteLine("unknown command: " + p[0]); continue;
                 }
             }
             catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException)
             {
-                Console.WriteLine("! " + e.Message);
+                output.WriteLine("! " + e.Message);
                 continue;
             }
             Host.RunSeconds(2);
-            Console.Write(Host.Print());
+            output.Write(Host.Print());
             shown = Host.Buttons();
         }
         Host.Quit();
