@@ -50,7 +50,6 @@ public static class Host
         pendingScene = null;
         activeScene = string.Empty;
         Time.time = 0;
-        Time.frameCount = 0;
         Input.mouseDown = false;
         UnityEngine.Screen.width = 1080;
         UnityEngine.Screen.height = 1920;
@@ -201,7 +200,6 @@ public static class Host
     public static void Frame()
     {
         Time.time += Time.deltaTime;
-        Time.frameCount++;
         guiLabels.Clear();
 
         foreach (MonoBehaviour b in Behaviours())

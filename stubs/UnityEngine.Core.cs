@@ -59,8 +59,6 @@ namespace UnityEngine
 
         public static Color white { get { return new Color(1, 1, 1, 1); } }
 
-        public static Color black { get { return new Color(0, 0, 0, 1); } }
-
         public static Color green { get { return new Color(0, 1, 0, 1); } }
 
         public static Color red { get { return new Color(1, 0, 0, 1); } }
@@ -86,8 +84,6 @@ namespace UnityEngine
         public static float deltaTime { get { return 1f / 60f; } }
 
         public static float time { get; internal set; }
-
-        public static int frameCount { get; internal set; }
     }
 
     public static class Random
@@ -100,8 +96,6 @@ namespace UnityEngine
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
 
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
-
-        public static float value { get { return (float)rng.NextDouble(); } }
     }
 
     public static class Input
@@ -135,16 +129,14 @@ namespace UnityEngine
 
     public enum AndroidActivityIndicatorStyle { DontShow = -1, Large = 0, InversedLarge = 1, Small = 2, InversedSmall = 3 }
 
-    /// <summary>The device's activity indicator: only whether it is shown.</summary>
+    /// <summary>The device's activity indicator: nothing to show here.</summary>
     public static class Handheld
     {
-        public static bool activityIndicatorShown { get; private set; }
-
         public static void SetActivityIndicatorStyle(AndroidActivityIndicatorStyle style) { }
 
-        public static void StartActivityIndicator() { activityIndicatorShown = true; }
+        public static void StartActivityIndicator() { }
 
-        public static void StopActivityIndicator() { activityIndicatorShown = false; }
+        public static void StopActivityIndicator() { }
     }
 
     public class Camera : Behaviour
@@ -154,21 +146,18 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
     }
 
+    /// <summary>Particles are art: playing, stopping and clearing draw nothing here.</summary>
     public class ParticleSystem : Component
     {
         internal bool emissionEnabled = true;
 
-        public bool isPlaying { get; private set; }
-
-        public int particleCount { get; private set; }
-
         public EmissionModule emission { get { return new EmissionModule(this); } }
 
-        public void Play() { isPlaying = true; if (emissionEnabled) particleCount = 10; }
+        public void Play() { }
 
-        public void Stop() { isPlaying = false; }
+        public void Stop() { }
 
-        public void Clear() { particleCount = 0; }
+        public void Clear() { }
 
         public struct EmissionModule
         {
@@ -195,13 +184,11 @@ namespace UnityEngine
 
         public bool isPlaying { get; private set; }
 
-        public AudioClip lastOneShot { get; private set; }
-
         public void Play() { isPlaying = clip != null; }
 
         public void Stop() { isPlaying = false; }
 
-        public void PlayOneShot(AudioClip clip) { lastOneShot = clip; }
+        public void PlayOneShot(AudioClip clip) { }
     }
 
     public static class Resources
@@ -284,8 +271,6 @@ namespace UnityEngine
                 if (echo) Console.Error.WriteLine(message);
             }
         }
-
-        public static void LogError(object message) { Log(message); }
 
         /// <summary>An exception in a message or coroutine is logged and the loop goes on, as in Unity.</summary>
         public static void LogException(Exception exception)

@@ -176,7 +176,7 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentValue;
         internal readonly List<Transform> children = new List<Transform>();
@@ -188,10 +188,6 @@ namespace UnityEngine
         public Transform parent { get { return parentValue; } set { SetParent(value); } }
 
         public Transform root { get { Transform t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
-
-        public int childCount { get { return children.Count; } }
-
-        public Transform GetChild(int index) { return children[index]; }
 
         public Vector3 position
         {
@@ -224,8 +220,6 @@ namespace UnityEngine
             parentValue.children.Remove(this);
             parentValue.children.Add(this);
         }
-
-        public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
     }
 
     public class RectTransform : Transform
@@ -249,8 +243,6 @@ namespace UnityEngine
                 if (value && gameObject != null && gameObject.activeInHierarchy) Host.Awaken(this);
             }
         }
-
-        public bool isActiveAndEnabled { get { return enabledValue && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -261,8 +253,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
 
         public void StopAllCoroutines() { Host.StopCoroutines(this); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public sealed class Coroutine

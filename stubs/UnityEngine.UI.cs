@@ -28,8 +28,6 @@ namespace UnityEngine.UI
         public Color highlightedColor;
         public Color pressedColor;
         public Color disabledColor;
-        public float colorMultiplier;
-        public float fadeDuration;
     }
 
     [RequireComponent(typeof(Image))]

@@ -17,10 +17,10 @@ namespace GameTests
 
             Click("footerBtn2");
             Assert.Contains("本日の討伐依頼を確認しました。", Screen());
-            DungeonTests.CloseTop();
+            CloseTop();
             Assert.Contains(DateTime.UtcNow.AddHours(9).ToString("【討伐依頼(M月d日)】"), Screen());
             Assert.Equal(new[] { 101, 102, 103, 104, 105 }, Game.nowData.killQuestList.Select(q => q.monsterId).OrderBy(id => id));
-            DungeonTests.CloseTop();
+            CloseTop();
 
             KillQuestModel quest = Game.nowData.killQuestList[1];
             quest.killCount = quest.needCount;
@@ -31,14 +31,14 @@ namespace GameTests
 
             Click("cellBtn", 1); // not enough kills yet
             Assert.Contains("を討伐してください。", Screen());
-            DungeonTests.CloseTop();
+            CloseTop();
 
             Click("cellBtn", 2);
             Assert.Contains("報酬詳細", Screen());
             Assert.Contains("討伐依頼を達成しました！\\n\\n" + quest.rewardGold + "Gを受け取りました。", Screen());
             Assert.Equal(money + quest.rewardGold, Game.nowData.money);
             Assert.Equal(quest.rewardLove, Game.loadPartner().love);
-            DungeonTests.CloseTop();
+            CloseTop();
 
             Click("cellBtn", 2); // the row is done
             string screen = Screen();

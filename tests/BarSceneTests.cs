@@ -19,12 +19,6 @@ namespace GameTests
             Wait(1);
         }
 
-        private static void CloseTop()
-        {
-            Host.Click(Host.Buttons().FindLast(b => b.gameObject.name == "closeBtn"));
-            Wait(2);
-        }
-
         private static string Balloon()
         {
             return Host.Texts().Where(t => t.Key.EndsWith("standCharacter/messageText")).Select(t => t.Value).FirstOrDefault();

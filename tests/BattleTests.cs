@@ -66,7 +66,7 @@ namespace GameTests
             Assert.True(Game.existKilledMonster(101) && Game.existKilledMonster(102));
             Assert.Equal(1, Game.nowData.killQuestList[0].killCount);
 
-            DungeonTests.CloseTop();
+            CloseTop();
             Wait(1);
             Assert.Contains("DungeonScene/footerBtn3", Screen());
             Assert.Empty(Game.nowData.dungeon.monsterList);
@@ -86,7 +86,7 @@ namespace GameTests
             string result = Screen();
             Assert.Contains("リリィは負傷してしまいました…。", result);
             Assert.Contains("[状態 : 負傷]", result);
-            DungeonTests.CloseTop();
+            CloseTop();
             Wait(1);
 
             Assert.StartsWith("== scene: OfficeScene", Screen());
@@ -107,7 +107,7 @@ namespace GameTests
             Attack();
             Wait(1);
             Assert.Contains("森の主トレントを討伐しました！", Screen());
-            DungeonTests.CloseTop();
+            CloseTop();
             Wait(1);
             Click("footerBtn5");
             Click("singleBtn"); // 村に戻る

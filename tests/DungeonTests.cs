@@ -25,12 +25,6 @@ namespace GameTests
             Click("singleBtn");
         }
 
-        /// <summary>Closes the topmost dialog (its close button comes last on screen).</summary>
-        internal static void CloseTop()
-        {
-            Click("closeBtn", Host.Buttons().Count(b => Host.PathOf(b.gameObject).EndsWith("closeBtn")));
-        }
-
         [Fact]
         public void MenusHealThePartnerAndReturnToTown()
         {
@@ -91,7 +85,7 @@ namespace GameTests
             Assert.Contains(shown, Screen());
             Assert.Equal(searchCount + 1, Game.nowData.dungeon.dungeonSearchCount);
             Assert.Equal(monsters, string.Join(",", Game.nowData.dungeon.monsterList.Select(m => m.id)));
-            Assert.Equal(stones, Game.loadItem(48)?.haveCount ?? 0);
+            Assert.Equal(stones, Count(48));
         }
     }
 }

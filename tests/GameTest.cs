@@ -59,6 +59,20 @@ public abstract class GameTest : IDisposable
 
     protected static GameManager Game { get { return GameManager.Instance; } }
 
+    /// <summary>Closes the front dialog: its close button is the last one on screen.</summary>
+    protected static void CloseTop()
+    {
+        Host.Click(Host.Buttons().FindLast(b => b.name == "closeBtn"));
+        Wait(2);
+    }
+
+    /// <summary>How many of the item the loaded game holds.</summary>
+    protected static int Count(int itemId)
+    {
+        ItemModel item = Game.loadItem(itemId);
+        return item == null ? 0 : item.haveCount;
+    }
+
     /// <summary>Save slot 1 holding the given members, the first one the partner (no tutorial).</summary>
     protected static void MakeSave(params int[] charaIds)
     {

@@ -7,11 +7,6 @@ namespace GameTests
     public class MenuTests : GameTest
     {
         /// <summary>Closes the dialog opened last (the last close button on screen).</summary>
-        private static void CloseTop()
-        {
-            Click("closeBtn", Host.Buttons().Count(b => b.name == "closeBtn"));
-        }
-
         [Fact]
         public void MenuOpensHelpAndSettingsAndGoesBackToTitle()
         {

@@ -9,17 +9,6 @@ namespace GameTests
     /// <summary>The services: restore and rewarded ad (in-game menu), real-money equipment, local notifications, the debug panel and the Back button.</summary>
     public class ServiceTests : GameTest
     {
-        private static void CloseTop()
-        {
-            Click("closeBtn", Host.Buttons().Count(b => b.name == "closeBtn"));
-        }
-
-        private static int Count(int itemId)
-        {
-            ItemModel item = Game.loadItem(itemId);
-            return item == null ? 0 : item.haveCount;
-        }
-
         private static List<int> Scheduled { get { return UM_NotificationController.instance.ScheduledIds(); } }
 
         private static void Restore()

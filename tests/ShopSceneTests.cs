@@ -7,19 +7,6 @@ namespace GameTests
     {
         private static ShopScene Shop { get { return UnityEngine.Object.FindObjectOfType<ShopScene>(); } }
 
-        private static int Count(int itemId)
-        {
-            ItemModel item = Game.loadItem(itemId);
-            return item == null ? 0 : item.haveCount;
-        }
-
-        /// <summary>Closes the topmost dialog (the last close button drawn).</summary>
-        private static void CloseTop()
-        {
-            Host.Click(Host.Buttons().FindLast(b => b.gameObject.name == "closeBtn"));
-            Wait(2);
-        }
-
         /// <summary>Opens slot 1 (partner chara 1) and walks from the office to the shop through the move menu.</summary>
         private static void EnterShop(bool visited = true)
         {

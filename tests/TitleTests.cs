@@ -15,12 +15,6 @@ namespace GameTests
             return Host.Hierarchy().Where(Host.OnScreen).Select(g => g.GetComponent<T>()).Last(c => c != null);
         }
 
-        /// <summary>Closes the topmost modal dialog, as a player taps the close button in front.</summary>
-        private static void CloseTop()
-        {
-            Click("closeBtn", Host.Buttons().Count(b => b.name == "closeBtn"));
-        }
-
         private static string[] Settings()
         {
             SettingDialog d = Shown<SettingDialog>();
