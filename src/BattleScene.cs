@@ -106,7 +106,7 @@ public class BattleScene : MonoBehaviour
 				continue;
 			}
 			MonsterModel monster = monsterList[i];
-			slot.gameObject.SetActive(true);
+			slot.gameObject.SetActive(monster.hp > 0);
 			slot.isPartner = false;
 			slot.isDeadAnime = false;
 			slot.setMonster(monster);
@@ -142,7 +142,7 @@ public class BattleScene : MonoBehaviour
 		footer.actionBtn.onClick.RemoveAllListeners();
 		footer.actionBtn.onClick.AddListener(partnerAttack);
 
-		setTarget(enemyList[0]);
+		setTarget(enemyList.Find(e => e.monster.hp > 0));
 		footer.setActiveButton(true);
 		isBattle = true;
 	}

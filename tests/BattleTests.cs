@@ -73,6 +73,30 @@ namespace GameTests
         }
 
         [Fact]
+        public void ABattleResumedAfterARestartShowsOnlyTheLivingEnemies()
+        {
+            MakeSave(1);
+            Game.loadPartner().atk = 100;
+            Game.saveGameData();
+            DungeonTests.EnterDungeon();
+            DungeonTests.Search(3); // スライム and ゴブリン
+            Click("enemy1/touchArea");
+            Attack(); // スライム falls
+            Restart();
+            OpenSave();
+
+            string screen = Screen();
+            Assert.DoesNotContain("enemy1/", screen);
+            Assert.Contains("enemy2/monsterName: ゴブリン", screen);
+            BattleScene battle = (BattleScene)UnityEngine.Object.FindObjectOfType(typeof(BattleScene));
+            Assert.True(battle.enemy2.targetIcon.activeSelf);
+            RunUntil(() => !Footer.btnMask.gameObject.activeSelf, 5);
+            Attack();
+            Wait(1);
+            Assert.Contains("戦闘に勝利しました！\\n\\n経験値を30入手しました。\\n35Gを入手しました。", Screen());
+        }
+
+        [Fact]
         public void LosingInjuresThePartnerAndReturnsToTheOffice()
         {
             MakeSave(1);

@@ -39,6 +39,16 @@ public abstract class GameTest : IDisposable
         timeServerStarted = true;
     }
 
+    /// <summary>Quits and starts the game again on the same PlayerPrefs file, as a new run of the console host does.</summary>
+    protected void Restart()
+    {
+        Host.Quit();
+        Host.Reset(prefsFile);
+        Host.LoadSceneNow("StartScene");
+        GameManager.Instance.ntpServerName = "127.0.0.1";
+        Wait(2);
+    }
+
     /// <summary>Presses a button as the host's click does, then runs 2 game seconds.</summary>
     protected static void Click(string name, int k = 1)
     {

@@ -141,12 +141,7 @@ namespace GameTests
             Game.setSoundSetting(false);
             Game.setDisplayQualitySetting(3);
             Game.setTripNotifySetting(false);
-            Host.Quit();
-
-            Host.Reset(prefsFile);
-            Host.LoadSceneNow("StartScene");
-            GameManager.Instance.ntpServerName = "127.0.0.1";
-            Wait(2);
+            Restart();
             Assert.Contains("audio bgm: sound/pocketSound/title (muted)", Screen());
             Assert.Equal(432, UnityEngine.Screen.width);
             Click("startBtn");
