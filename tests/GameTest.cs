@@ -18,6 +18,12 @@ public abstract class GameTest : IDisposable
     {
         StartTimeServer();
         UnityEngine.Random.InitState(1);
+        StartGame();
+    }
+
+    /// <summary>A fresh engine on this test's PlayerPrefs file: StartScene, the time server on this machine, 2 seconds.</summary>
+    private void StartGame()
+    {
         Host.Reset(prefsFile);
         Host.LoadSceneNow("StartScene");
         GameManager.Instance.ntpServerName = "127.0.0.1";
@@ -43,10 +49,7 @@ public abstract class GameTest : IDisposable
     protected void Restart()
     {
         Host.Quit();
-        Host.Reset(prefsFile);
-        Host.LoadSceneNow("StartScene");
-        GameManager.Instance.ntpServerName = "127.0.0.1";
-        Wait(2);
+        StartGame();
     }
 
     /// <summary>Presses a button as the host's click does, then runs 2 game seconds.</summary>
