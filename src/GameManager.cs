@@ -807,6 +807,12 @@ public class GameManager : MonoBehaviour
 		if (dateTimeThread != null)
 		{
 			releaseThread();
+			// 中断したスレッドは通信を閉じないので、ここで閉じて前の要求の待ちを終わらせる
+			if (udpClient != null)
+			{
+				udpClient.Close();
+				udpClient = null;
+			}
 			OnGetUTCDateTime(null);
 			return;
 		}

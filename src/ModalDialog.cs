@@ -63,9 +63,9 @@ public class ModalDialog : MonoBehaviour
         {
             // モーダルオープン
             case ANIMATION_STATUS.OPEN:
-                // Ends when one more step of 7 would reach the target, then snaps to the exact
+                // Ends when one more step would reach the target, then snaps to the exact
                 // height.
-                if (nowSize_y + ANIMATION_FRANE >= targetDialogHeight)
+                if (nowSize_y + (targetDialogHeight / ANIMATION_FRANE) >= targetDialogHeight)
                 {
                     // 終了
                     this.animeState = ANIMATION_STATUS.NONE;
@@ -87,8 +87,9 @@ public class ModalDialog : MonoBehaviour
 
             // モーダルクローズ
             case ANIMATION_STATUS.CLOSE:
-                // Stops near the 20 unit starting height that show() uses, rather than at zero.
-                if (nowSize_y - ANIMATION_FRANE <= 20)
+                // Stops when one more step would reach the 20 unit starting height that show()
+                // uses, rather than shrinking to zero.
+                if (nowSize_y - (targetDialogHeight / ANIMATION_FRANE) <= 20)
                 {
                     // 終了
                     this.animeState = ANIMATION_STATUS.NONE;

@@ -32,10 +32,11 @@ public class ParticleSystemListener : MonoBehaviour {
                 }
 
                 if (onPlayEnd != null) {
-                    onPlayEnd();
-                    // The end callback is cleared after it runs, so it fires once per Play unless
-                    // it is set again.
+                    // The end callback is cleared before it runs, so it fires once per Play; one
+                    // that it sets again (to chain a follow-up effect) is kept.
+                    UnityEngine.Events.UnityAction endAction = onPlayEnd;
                     onPlayEnd = null;
+                    endAction();
                 }
             }
         }

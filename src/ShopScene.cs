@@ -51,7 +51,7 @@ public class ShopScene : MonoBehaviour
         footerBtn5.onClick.AddListener(footerBtnAction5);
         confirmCountField.onValueChanged.AddListener((text) =>
         {
-            if (Common.IsNullOrWhiteSpace(this.confirmCountField.text) || int.Parse(this.confirmCountField.text) <= 0)
+            if (Common.IsNullOrWhiteSpace(this.confirmCountField.text) || !long.TryParse(this.confirmCountField.text, out long count) || count <= 0)
             {
                 this.priceText.text = string.Empty;
                 this.confirmCountDialogBtn.image.color = new UnityEngine.Color(0.5f, 0.5f, 0.5f, 0.5f);
@@ -59,8 +59,8 @@ public class ShopScene : MonoBehaviour
             else
             {
                 this.confirmCountDialogBtn.image.color = new UnityEngine.Color(1f, 1f, 1f);
-                this.confirmCount = int.Parse(this.confirmCountField.text);
-                if (this.confirmCountMax < this.confirmCount)
+                this.confirmCount = (int)Math.Min(count, this.confirmCountMax);
+                if (this.confirmCountMax < count)
                 {
                     this.confirmCountField.text = this.confirmCountMax.ToString();
                     this.confirmCount = int.Parse(this.confirmCountField.text);
@@ -284,7 +284,7 @@ public class ShopScene : MonoBehaviour
                             this.confirmCountDialogBtnText.text = "購入する";
                             this.confirmCountDialogBtn.onClick.AddListener(() =>
                             {
-                                if (Common.IsNullOrWhiteSpace(this.confirmCountField.text) || int.Parse(this.confirmCountField.text) <= 0)
+                                if (Common.IsNullOrWhiteSpace(this.confirmCountField.text) || !int.TryParse(this.confirmCountField.text, out int count) || count <= 0)
                                 {
                                     return;
                                 }
@@ -656,7 +656,7 @@ public class ShopScene : MonoBehaviour
                             this.confirmCountDialogBtnText.text = "売却する";
                             this.confirmCountDialogBtn.onClick.AddListener(() =>
                             {
-                                if (Common.IsNullOrWhiteSpace(this.confirmCountField.text) || int.Parse(this.confirmCountField.text) <= 0)
+                                if (Common.IsNullOrWhiteSpace(this.confirmCountField.text) || !int.TryParse(this.confirmCountField.text, out int count) || count <= 0)
                                 {
                                     return;
                                 }

@@ -73,6 +73,18 @@ namespace GameTests
         }
 
         [Fact]
+        public void AnEffectsEndActionCanChainAFollowUpEffect()
+        {
+            UnityEngine.GameObject effect = PrefabManager.Instance.GetGameObject(UnityEngine.Resources.Load("KY_effects/QuestandRPGFX/prefab/impact") as UnityEngine.GameObject, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity);
+            ParticleSystemListener listener = effect.GetComponent<ParticleSystemListener>();
+            int ended = 0;
+            listener.onPlayEnd = () => { ended++; listener.onPlayEnd = () => ended++; listener.Play(); };
+            listener.Play();
+            Wait(2);
+            Assert.Equal(2, ended);
+        }
+
+        [Fact]
         public void ABattleResumedAfterARestartShowsOnlyTheLivingEnemies()
         {
             MakeSave(1);
