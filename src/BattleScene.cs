@@ -117,7 +117,7 @@ public class BattleScene : MonoBehaviour
 			slot.actionGuage.fillAmount = 0f;
 			enemyList.Add(slot);
 		}
-		footer.actionSec = getActionSec(partnerModel.spd + getEquipPoint(1004));
+		footer.actionSec = getActionSec(partnerModel.spd + getEquipPoint(ItemModel.ITEM_TYPE.EQUIP_SPD));
 	}
 
 	/// <summary>
@@ -163,10 +163,10 @@ public class BattleScene : MonoBehaviour
 	}
 
 	// 装備アイテムの補正値
-	private int getEquipPoint(int itemType)
+	private int getEquipPoint(ItemModel.ITEM_TYPE itemType)
 	{
 		ItemModel item = partnerModel.getEquippedItem();
-		if (item != null && item.getTable().type == itemType)
+		if (item != null && item.getTable().type == (int)itemType)
 		{
 			return item.getTable().getPoint();
 		}
@@ -195,7 +195,7 @@ public class BattleScene : MonoBehaviour
 		BattleCharacter enemy = target;
 		footer.setActiveButton(false);
 		SoundManager.Instance.PlayOneShotSE("sound/soundeffect-lab/sword-slash1");
-		int damage = getDamage(partnerModel.atk + getEquipPoint(1002), enemy.monster.def);
+		int damage = getDamage(partnerModel.atk + getEquipPoint(ItemModel.ITEM_TYPE.EQUIP_ATK), enemy.monster.def);
 		playEffect("KY_effects/QuestandRPGFX/prefab/slash1", enemy, () => {
 			enemy.monster.hp -= damage;
 			popupDamage(enemy, damage.ToString(), Color.white);
@@ -218,7 +218,7 @@ public class BattleScene : MonoBehaviour
 	private void enemyAttack(BattleCharacter enemy)
 	{
 		SoundManager.Instance.PlayOneShotSE("sound/soundeffect-lab/punch-middle2");
-		int damage = getDamage(enemy.monster.atk, partnerModel.def + getEquipPoint(1003));
+		int damage = getDamage(enemy.monster.atk, partnerModel.def + getEquipPoint(ItemModel.ITEM_TYPE.EQUIP_DEF));
 		playEffect("KY_effects/QuestandRPGFX/prefab/impact", partner, () => {
 			partnerModel.addHp(-damage);
 			popupDamage(partner, damage.ToString(), Color.red);

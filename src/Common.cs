@@ -64,20 +64,20 @@ public class Common : MonoBehaviour {
         if (item != null)
         {
             var itemTable = item.getTable();
-            // Only types 1002 to 1005 add a bonus to a stat, with 1005 going to mag and 1004 to
-            // spd. Any equipped item still shows its name.
+            // Only the four stat items add a bonus to a stat. Any equipped item still shows its
+            // name.
             switch (itemTable.type)
             {
-                case 1002:
+                case (int)ItemModel.ITEM_TYPE.EQUIP_ATK:
                     atk = atk + "(+" + itemTable.getPoint() + ")";
                     break;
-                case 1003:
+                case (int)ItemModel.ITEM_TYPE.EQUIP_DEF:
                     def = def + "(+" + itemTable.getPoint() + ")";
                     break;
-                case 1005:
+                case (int)ItemModel.ITEM_TYPE.EQUIP_MAG:
                     mag = mag + "(+" + itemTable.getPoint() + ")";
                     break;
-                case 1004:
+                case (int)ItemModel.ITEM_TYPE.EQUIP_SPD:
                     spd = spd + "(+" + itemTable.getPoint() + ")";
                     break;
             }

@@ -422,22 +422,22 @@ public class DungeonScene : MonoBehaviour {
 
 		string message = string.Empty;
 		// A summon book is chosen before type-matching items and is never used up (shown as
-		// unlimited); otherwise ct.type 1, 2 and 3 choose good, neutral or evil summon items.
+		// unlimited); otherwise the character type chooses good, neutral or evil summon items.
 		if (summonBooks.Count > 0) {
 			summonItem = summonBooks [0];
 			message = ct.name + "\nの力を召喚しますか？\n\n" + summonItem.getTable ().name + "(無制限)";
 		} else {
-			if (ct.type == 1) {
+			if (ct.type == (int)CharacterModel.TYPE.GOOD) {
 				List<ItemModel> summonGoods = GameManager.Instance.getHaveItemList(ItemModel.ITEM_TYPE.SUMMON_GOOD);
 				if (summonGoods.Count > 0) {
 					summonItem = summonGoods [0];
 				}
-			} else if (ct.type == 2) {
+			} else if (ct.type == (int)CharacterModel.TYPE.NEUTRAL) {
 				List<ItemModel> summonNeutrals = GameManager.Instance.getHaveItemList(ItemModel.ITEM_TYPE.SUMMON_NEUTRAL);
 				if (summonNeutrals.Count > 0) {
 					summonItem = summonNeutrals [0];
 				}
-			} else if (ct.type == 3) {
+			} else if (ct.type == (int)CharacterModel.TYPE.BAD) {
 				List<ItemModel> summonEvils = GameManager.Instance.getHaveItemList(ItemModel.ITEM_TYPE.SUMMON_EVIL);
 				if (summonEvils.Count > 0) {
 					summonItem = summonEvils [0];
@@ -479,8 +479,8 @@ public class DungeonScene : MonoBehaviour {
 
                     string result = "HPが\n" + cureHp.ToString() + "回復しました。";
 
-                    // Item type 19 is not used up.
-                    if(summonItem.getTable().type != 19){
+                    // A summon book is not used up.
+                    if(summonItem.getTable().type != (int)ItemModel.ITEM_TYPE.SUMMON_BOOK){
                         GameManager.Instance.addItem(summonItem.id, -1);
                     }
 

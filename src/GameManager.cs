@@ -449,7 +449,7 @@ public class GameManager : MonoBehaviour
 		CharacterModel chara = addMember(tmpChara.id);
 
 		// 特殊アイテム以外は減らす
-		if (item.type != 19)
+		if (item.type != (int)ItemModel.ITEM_TYPE.SUMMON_BOOK)
 		{
 			addItem(item.id, -1);
 		}

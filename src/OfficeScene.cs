@@ -341,7 +341,7 @@ public class OfficeScene : MonoBehaviour {
 
     /// <summary>
     /// The base trip length is 1200 seconds per dungeon id. For example, id 3 gives 3600 s. If the
-    /// partner has an item of type 1023, 1024 or 1025 equipped, the length is halved to 1800 s.
+    /// partner has a trip item equipped, the length is halved to 1800 s.
     /// </summary>
     private int getTripSecond(int dungeonId) {
         int sec = dungeonId * 1200;
@@ -349,9 +349,9 @@ public class OfficeScene : MonoBehaviour {
         if (item != null) {
             switch (item.getTable().type) {
                 //スピードを上げる
-                case 1023:
-                case 1024:
-                case 1025:
+                case (int)ItemModel.ITEM_TYPE.TRIP_GOOD:
+                case (int)ItemModel.ITEM_TYPE.TRIP_NEUTRAL:
+                case (int)ItemModel.ITEM_TYPE.TRIP_EVIL:
                     sec = sec / 2;
                     break;
             }
@@ -599,19 +599,20 @@ public class OfficeScene : MonoBehaviour {
                             GameManager.Instance.showDialog(GameManager.Instance.createModalDialog(canvas, gameObject, confirmDialog.gameObject), closedAct);
                         };
                     } else {
-                        // Each partner type may equip just one of the speed item types: type 1
-                        // takes 1023, type 2 takes 1024 and type 3 takes 1025. Items equipped by
-                        // other members stay selectable and are moved to the partner.
-                        if (partner.getTable().type == 1) {
-                            if (itemTable.type == 1024 || itemTable.type == 1025) {
+                        // Each partner type may equip just the trip item of its own type: GOOD
+                        // takes TRIP_GOOD, NEUTRAL takes TRIP_NEUTRAL and BAD takes TRIP_EVIL.
+                        // Items equipped by other members stay selectable and are moved to the
+                        // partner.
+                        if (partner.getTable().type == (int)CharacterModel.TYPE.GOOD) {
+                            if (itemTable.type == (int)ItemModel.ITEM_TYPE.TRIP_NEUTRAL || itemTable.type == (int)ItemModel.ITEM_TYPE.TRIP_EVIL) {
                                 disabled = true;
                             }
-                        } else if (partner.getTable().type == 2) {
-                            if (itemTable.type == 1023 || itemTable.type == 1025) {
+                        } else if (partner.getTable().type == (int)CharacterModel.TYPE.NEUTRAL) {
+                            if (itemTable.type == (int)ItemModel.ITEM_TYPE.TRIP_GOOD || itemTable.type == (int)ItemModel.ITEM_TYPE.TRIP_EVIL) {
                                 disabled = true;
                             }
-                        } else if (partner.getTable().type == 3) {
-                            if (itemTable.type == 1024 || itemTable.type == 1023) {
+                        } else if (partner.getTable().type == (int)CharacterModel.TYPE.BAD) {
+                            if (itemTable.type == (int)ItemModel.ITEM_TYPE.TRIP_NEUTRAL || itemTable.type == (int)ItemModel.ITEM_TYPE.TRIP_GOOD) {
                                 disabled = true;
                             }
                         }

@@ -343,7 +343,7 @@ public class ShopScene : MonoBehaviour
             UnityAction<ImageTextButtonListCell> act = null;
             ItemModel equipItem = GameManager.Instance.loadItem(item.id);
             if ((equipItem != null) && (equipItem.haveCount > 0)
-                && ((item.type == 1002) || (item.type == 1003) || (item.type == 1004) || (item.type == 1005) || (item.type == 1012)))
+                && ((item.type == (int)ItemModel.ITEM_TYPE.EQUIP_ATK) || (item.type == (int)ItemModel.ITEM_TYPE.EQUIP_DEF) || (item.type == (int)ItemModel.ITEM_TYPE.EQUIP_SPD) || (item.type == (int)ItemModel.ITEM_TYPE.EQUIP_MAG) || (item.type == (int)ItemModel.ITEM_TYPE.EQUIP_GOODS)))
             {
                 isDisableColor = true;
                 detail = "入手済";
@@ -385,7 +385,7 @@ public class ShopScene : MonoBehaviour
                                            closedAct();
                                            GameManager.Instance.addItem(selectItem.id, 1);
                                            GameManager.Instance.addItem(tradeItem.id, -selectItem.price);
-                                           if ((selectItem.type == 1002) || (selectItem.type == 1003) || (selectItem.type == 1004) || (selectItem.type == 1005) || (selectItem.type == 1012))
+                                           if ((selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_ATK) || (selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_DEF) || (selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_SPD) || (selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_MAG) || (selectItem.type == (int)ItemModel.ITEM_TYPE.EQUIP_GOODS))
                                            {
                                                //品物の場合は、ボタンを押す前と見た目を変えて、タップ出来なくもする。
                                                listCell.detail2.text = "入手済";
