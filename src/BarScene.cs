@@ -288,10 +288,8 @@ public class BarScene : MonoBehaviour {
 
         SoundManager.Instance.PlayOneShotSE("sound/soundeffect-lab/decision22");
 
-        // The local variable gameObject hides the component's own gameObject property inside this
-        // method. this.gameObject still refers to the scene object.
-        GameObject gameObject = PrefabManager.Instance.GetGameObject(Resources.Load("Prefabs/MoveDialog") as GameObject, Vector3.zero, Quaternion.identity);
-        MoveDialog moveDialog = gameObject.GetComponent<MoveDialog>();
+        GameObject prefab = PrefabManager.Instance.GetGameObject(Resources.Load("Prefabs/MoveDialog") as GameObject, Vector3.zero, Quaternion.identity);
+        MoveDialog moveDialog = prefab.GetComponent<MoveDialog>();
         moveDialog.canvas = this.canvas;
         moveDialog.setButtonOnClick(MoveDialog.SceneType.Bar);
         moveDialog.beforeTransferAction = delegate () {
@@ -302,10 +300,10 @@ public class BarScene : MonoBehaviour {
         this.standCharacter.balloonCloseAction = null;
         this.standCharacter.clearMessage();
 
-        ModalDialog modalDialog = GameManager.Instance.createModalDialog(canvas, this.gameObject, gameObject, "【移動メニュー】");
+        ModalDialog modalDialog = GameManager.Instance.createModalDialog(canvas, this.gameObject, prefab, "【移動メニュー】");
         GameManager.Instance.showDialog(modalDialog, delegate () {
             //オブジェクトを破棄する
-            PrefabManager.Instance.ReleaseGameObject(gameObject);
+            PrefabManager.Instance.ReleaseGameObject(prefab);
 
             //ミア動作終了時イベントを再設定
             this.isBtnLock = false;
@@ -601,8 +599,8 @@ public class BarScene : MonoBehaviour {
 
         //クエスト一覧の各リスト作成
         foreach(KillQuestModel killQuest in GameManager.Instance.nowData.killQuestList) {
-            GameObject gameObject = this.listDialogComponent.addImageTextButtonListCell(posY);
-            ImageTextButtonListCell imageTextButtonListCell = gameObject.GetComponent<ImageTextButtonListCell>();
+            GameObject cellObj = this.listDialogComponent.addImageTextButtonListCell(posY);
+            ImageTextButtonListCell imageTextButtonListCell = cellObj.GetComponent<ImageTextButtonListCell>();
 
             UnityEngine.Events.UnityAction<ImageTextButtonListCell> btnAction = null;
             bool isDisableCellColor = false;
@@ -642,7 +640,7 @@ public class BarScene : MonoBehaviour {
             imageTextButtonListCell.initCellParameter(killQuest.id, killQuest.getTarget().name, killQuest.getDetail(), killQuest.getDetail2(), killQuest.getTarget().image, btnAction, isDisableCellColor);
 
             // リストに加算する
-            posY += gameObject.transform.GetComponent<RectTransform>().sizeDelta.y;
+            posY += cellObj.transform.GetComponent<RectTransform>().sizeDelta.y;
         }
 
         //一覧の総合高さを補正
@@ -753,18 +751,18 @@ public class BarScene : MonoBehaviour {
             }
 
             //セルを生成し、リストに加算する
-            GameObject gameObject = this.listDialogComponent.addImageTextButtonListCell(dialogHeight);
+            GameObject cellObj = this.listDialogComponent.addImageTextButtonListCell(dialogHeight);
 
             //キャッシュから取得した画像を設定するアクションを一旦リストに格納し、ダイアログのshowedActionで実行する
             cellSetAction.Add(delegate () {
-                // Each delegate captures its own loop-local gameObject and cell strings, so every
+                // Each delegate captures its own loop-local cellObj and cell strings, so every
                 // deferred action fills the cell it was created for.
-                ImageTextButtonListCell imageTextButtonListCell = gameObject.GetComponent<ImageTextButtonListCell>();
+                ImageTextButtonListCell imageTextButtonListCell = cellObj.GetComponent<ImageTextButtonListCell>();
                 imageTextButtonListCell.initCellParameter(cellTitle, cellDetail, cellDetail2, cellImage, null);
             });
 
             //リストに加算する
-            dialogHeight += gameObject.transform.GetComponent<RectTransform>().sizeDelta.y;
+            dialogHeight += cellObj.transform.GetComponent<RectTransform>().sizeDelta.y;
         }
 
         //ダイアログの高さを補正する

@@ -163,8 +163,8 @@ public class DungeonScene : MonoBehaviour {
 
 		SoundManager.Instance.PlayOneShotSE("sound/soundeffect-lab/decision22");
 
-		CharacterModel parterModel = dungeonData.partner;
-		status.text = Common.getPartnerStatus (parterModel);
+		CharacterModel partnerModel = dungeonData.partner;
+		status.text = Common.getPartnerStatus (partnerModel);
 
 		GameManager.Instance.showDialog(GameManager.Instance.createModalDialog(canvas,gameObject,statusDialog,"【ステータス】"));
 

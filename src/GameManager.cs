@@ -648,13 +648,13 @@ public class GameManager : MonoBehaviour
 
 	public void showRewardDialog(GameObject parentCanvas, GameObject rootObject, string message, Sprite sprite)
 	{
-		GameObject Prefab = PrefabManager.Instance.GetGameObject(Resources.Load("Prefabs/RewardDialogView") as GameObject, Vector3.zero, Quaternion.identity);
-		RewardDialogView dialogView = Prefab.GetComponent<RewardDialogView>();
+		GameObject prefab = PrefabManager.Instance.GetGameObject(Resources.Load("Prefabs/RewardDialogView") as GameObject, Vector3.zero, Quaternion.identity);
+		RewardDialogView dialogView = prefab.GetComponent<RewardDialogView>();
 		dialogView.init(message, sprite);
-		ModalDialog dialog = createModalDialog(parentCanvas, rootObject, Prefab, "報酬詳細");
+		ModalDialog dialog = createModalDialog(parentCanvas, rootObject, prefab, "報酬詳細");
 		GameManager.Instance.showDialog(dialog, delegate() {
 			// プレファブ 再利用可
-			PrefabManager.Instance.ReleaseGameObject(Prefab);
+			PrefabManager.Instance.ReleaseGameObject(prefab);
 		});
 	}
 
@@ -858,20 +858,20 @@ public class GameManager : MonoBehaviour
 			bool isException = false;
 			try
 			{
-				var ntpData2 = new byte[48];
+				var ntpData = new byte[48];
 				//Leap Indicator=0, Version Number=1, Mode=3 (Client Mode)
-				ntpData2[0] = 11; //0x0B
-				udpClient.Send(ntpData2, ntpData2.Length, ntpServerName, 123);
-				var ep2 = new IPEndPoint(IPAddress.Any, 123);
-				var recvBuff2 = Instance.udpClient.Receive(ref ep2);
-				byte[] sendTimeAry2 = { recvBuff2[43], recvBuff2[42], recvBuff2[41], recvBuff2[40] };
-				byte[] sendMsAry2 = { recvBuff2[47], recvBuff2[46], recvBuff2[45], recvBuff2[44] };
+				ntpData[0] = 11; //0x0B
+				udpClient.Send(ntpData, ntpData.Length, ntpServerName, 123);
+				var ep = new IPEndPoint(IPAddress.Any, 123);
+				var recvBuff = Instance.udpClient.Receive(ref ep);
+				byte[] sendTimeAry = { recvBuff[43], recvBuff[42], recvBuff[41], recvBuff[40] };
+				byte[] sendMsAry = { recvBuff[47], recvBuff[46], recvBuff[45], recvBuff[44] };
 
 				var origin = new System.DateTime(1900, 1, 1);
-				var second2 = (double)BitConverter.ToUInt32(sendTimeAry2, 0);
-				var ms2 = (double)BitConverter.ToUInt32(sendMsAry2, 0);
-				ms2 /= uint.MaxValue;
-				Instance.dateTimeTemp = origin.AddSeconds(second2 + ms2); //UTC date and time.
+				var second = (double)BitConverter.ToUInt32(sendTimeAry, 0);
+				var ms = (double)BitConverter.ToUInt32(sendMsAry, 0);
+				ms /= uint.MaxValue;
+				Instance.dateTimeTemp = origin.AddSeconds(second + ms); //UTC date and time.
 			}
 			catch (Exception e)
 			{

@@ -19,7 +19,7 @@ public class ModalDialog : MonoBehaviour
     /// Open grows by targetDialogHeight/7 a frame, so it takes about seven frames whatever the
     /// height; e.g. 700 grows 100 per frame.
     /// </summary>
-    private const float ANIMATION_FRANE = 7f;
+    private const float ANIMATION_FRAME = 7f;
 
     public GameObject dialogBG;
     public GameObject dialogContents;
@@ -65,7 +65,7 @@ public class ModalDialog : MonoBehaviour
             case ANIMATION_STATUS.OPEN:
                 // Ends when one more step would reach the target, then snaps to the exact
                 // height.
-                if (nowSize_y + (targetDialogHeight / ANIMATION_FRANE) >= targetDialogHeight)
+                if (nowSize_y + (targetDialogHeight / ANIMATION_FRAME) >= targetDialogHeight)
                 {
                     // 終了
                     this.animeState = ANIMATION_STATUS.NONE;
@@ -81,7 +81,7 @@ public class ModalDialog : MonoBehaviour
                 else
                 {
                     // 拡大
-                    this.dialogBGRect.sizeDelta = new Vector2(this.dialogBGRect.sizeDelta.x, nowSize_y + (targetDialogHeight / ANIMATION_FRANE));
+                    this.dialogBGRect.sizeDelta = new Vector2(this.dialogBGRect.sizeDelta.x, nowSize_y + (targetDialogHeight / ANIMATION_FRAME));
                 }
                 break;
 
@@ -89,7 +89,7 @@ public class ModalDialog : MonoBehaviour
             case ANIMATION_STATUS.CLOSE:
                 // Stops when one more step would reach the 20 unit starting height that show()
                 // uses, rather than shrinking to zero.
-                if (nowSize_y - (targetDialogHeight / ANIMATION_FRANE) <= 20)
+                if (nowSize_y - (targetDialogHeight / ANIMATION_FRAME) <= 20)
                 {
                     // 終了
                     this.animeState = ANIMATION_STATUS.NONE;
@@ -106,7 +106,7 @@ public class ModalDialog : MonoBehaviour
                 else
                 {
                     // 縮小
-                    this.dialogBGRect.sizeDelta = new Vector2(this.dialogBGRect.sizeDelta.x, nowSize_y - (targetDialogHeight/ ANIMATION_FRANE));
+                    this.dialogBGRect.sizeDelta = new Vector2(this.dialogBGRect.sizeDelta.x, nowSize_y - (targetDialogHeight/ ANIMATION_FRAME));
                 }
                 break;
 

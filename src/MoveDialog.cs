@@ -270,9 +270,9 @@ public class MoveDialog : MonoBehaviour {
                 }
 
                 isBtnLock = true;
-                DungeonTable dundeon = new DungeonTable(listCell.id);
+                DungeonTable dungeon = new DungeonTable(listCell.id);
 
-                ConfirmDialogView confirmDialog = GameManager.Instance.createConfirmDialog(dundeon.name + "\nに向かいますか？", "出発する");
+                ConfirmDialogView confirmDialog = GameManager.Instance.createConfirmDialog(dungeon.name + "\nに向かいますか？", "出発する");
                 UnityEngine.Events.UnityAction closedAct = () => {
                     PrefabManager.Instance.ReleaseGameObject(confirmDialog.gameObject);
                 };
@@ -298,7 +298,7 @@ public class MoveDialog : MonoBehaviour {
                             DungeonDataModel model = new DungeonDataModel(listCell.id);
                             GameManager.Instance.setDungeonData(model);
 
-                            SceneManager.Instance.transferDungeon(this.canvas, dundeon);
+                            SceneManager.Instance.transferDungeon(this.canvas, dungeon);
 
                             isBtnLock = false;
                         });

@@ -89,19 +89,19 @@ public class OfficeScene : MonoBehaviour {
     /// </summary>
     private void setPartnerMessage() {
         CharacterTable partnerTable = partner.getTable();
-        string winMessage;
+        string message;
         if (partner.injury) {
-            winMessage = partnerTable.messageInjury;
+            message = partnerTable.messageInjury;
         } else {
             switch (UnityEngine.Random.Range(0, 3)) {
                 case 0:
-                    winMessage = partnerTable.message1;
+                    message = partnerTable.message1;
                     break;
                 case 1:
-                    winMessage = partnerTable.message2;
+                    message = partnerTable.message2;
                     break;
                 default:
-                    winMessage = partnerTable.message3;
+                    message = partnerTable.message3;
                     break;
             }
         }
@@ -109,7 +109,7 @@ public class OfficeScene : MonoBehaviour {
         // callback that picks the next one.
         standCharacter.balloonCloseAction = null;
         standCharacter.clearMessage();
-        standCharacter.messageList.Add(winMessage);
+        standCharacter.messageList.Add(message);
         // Closing the balloon picks a fresh message, which keeps the partner talking.
         standCharacter.balloonCloseAction = delegate {
             setPartnerMessage();
@@ -392,20 +392,20 @@ public class OfficeScene : MonoBehaviour {
                     return;
                 }
                 isBtnLock = true;
-                DungeonTable dungeon2 = new DungeonTable(listCell.id);
-                ConfirmDialogView confirmDialog = GameManager.Instance.createConfirmDialog(dungeon2.name + "\nを探索して貰いますか？\n\n所要時間 " + secondToStr(getTripSecond(dungeon2.id)), "遠征出発");
+                DungeonTable selectDungeon = new DungeonTable(listCell.id);
+                ConfirmDialogView confirmDialog = GameManager.Instance.createConfirmDialog(selectDungeon.name + "\nを探索して貰いますか？\n\n所要時間 " + secondToStr(getTripSecond(selectDungeon.id)), "遠征出発");
                 UnityAction closedAct = delegate {
                     PrefabManager.Instance.ReleaseGameObject(confirmDialog.gameObject);
                 };
                 confirmDialog.singleBtn.onClick.AddListener(delegate {
                     isBtnLock = true;
                     SoundManager.Instance.PlayOneShotSE("sound/soundeffect-lab/decision22");
-                    int sec2 = getTripSecond(dungeon2.id);
+                    int tripSecond = getTripSecond(selectDungeon.id);
                     // The end time is measured from network time, while the notification delay
-                    // below is relative to the device. Both use the same sec2.
-                    partner.trip(ntpTime.Value.AddSeconds(sec2), false, dungeon.id);
+                    // below is relative to the device. Both use the same tripSecond.
+                    partner.trip(ntpTime.Value.AddSeconds(tripSecond), false, dungeon.id);
                     if (GameManager.Instance.TripNotifySetting()) {
-                        int notifyId = SA_Singleton<UM_NotificationController>.instance.ScheduleLocalNotification("遠征帰還", partner.demiName + "がダンジョン探索から戻りました。", sec2);
+                        int notifyId = SA_Singleton<UM_NotificationController>.instance.ScheduleLocalNotification("遠征帰還", partner.demiName + "がダンジョン探索から戻りました。", tripSecond);
                         partner.setNotifyId(notifyId);
                     }
                     standCharacter.balloonCloseAction = null;

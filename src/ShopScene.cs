@@ -30,7 +30,6 @@ public class ShopScene : MonoBehaviour
     public Text priceText;
     public Button confirmCountDialogBtn;
     public Text confirmCountDialogBtnText;
-    GameObject ListDialog;
     bool isBtnLock = false;
     Action<UM_PurchaseResult> OnPurchaseFlowFinishedAction;
     public Button loadingLock;
@@ -216,8 +215,8 @@ public class ShopScene : MonoBehaviour
         }
         this.isBtnLock = true;
         SoundManager.Instance.PlayOneShotSE("sound/soundeffect-lab/decision22");
-        GameObject ListDialog = PrefabManager.Instance.GetGameObject((GameObject)Resources.Load("Prefabs/MoveDialog"), Vector3.zero, Quaternion.identity);
-        MoveDialog moveDialogComponent = ListDialog.GetComponent<MoveDialog>();
+        GameObject prefab = PrefabManager.Instance.GetGameObject((GameObject)Resources.Load("Prefabs/MoveDialog"), Vector3.zero, Quaternion.identity);
+        MoveDialog moveDialogComponent = prefab.GetComponent<MoveDialog>();
         moveDialogComponent.canvas = this.canvas;
         moveDialogComponent.setButtonOnClick(MoveDialog.SceneType.Shop);
         moveDialogComponent.beforeTransferAction = () =>
@@ -226,9 +225,9 @@ public class ShopScene : MonoBehaviour
         };
         this.standCharacter.balloonCloseAction = null;
         this.standCharacter.clearMessage();
-        GameManager.Instance.showDialog(GameManager.Instance.createModalDialog(this.canvas, this.gameObject, ListDialog, "【移動メニュー】"), () =>
+        GameManager.Instance.showDialog(GameManager.Instance.createModalDialog(this.canvas, this.gameObject, prefab, "【移動メニュー】"), () =>
         {
-            PrefabManager.Instance.ReleaseGameObject(ListDialog);
+            PrefabManager.Instance.ReleaseGameObject(prefab);
             this.isBtnLock = false;
             this.setMessage();
         });
@@ -242,8 +241,8 @@ public class ShopScene : MonoBehaviour
         this.listDialogComponent.clearListDialog();
         foreach (ItemTable item in normalConsumptionItemTableList)
         {
-            GameObject ImageTextButtonListCell = this.listDialogComponent.addImageTextButtonListCell(height);
-            ImageTextButtonListCell listCell = ImageTextButtonListCell.GetComponent<ImageTextButtonListCell>();
+            GameObject cellObj = this.listDialogComponent.addImageTextButtonListCell(height);
+            ImageTextButtonListCell listCell = cellObj.GetComponent<ImageTextButtonListCell>();
             listCell.initCellParameter(
                         item.id,
                         item.name,
@@ -304,7 +303,7 @@ public class ShopScene : MonoBehaviour
                             });
                         }
             );
-            height += ((RectTransform)ImageTextButtonListCell.transform).sizeDelta.y;
+            height += ((RectTransform)cellObj.transform).sizeDelta.y;
         }
         if (height <= 0)
         {
@@ -336,8 +335,8 @@ public class ShopScene : MonoBehaviour
         }
         foreach (ItemTable item in itemTableList)
         {
-            GameObject ImageTextButtonListCell = this.listDialogComponent.addImageTextButtonListCell(height);
-            ImageTextButtonListCell listCell = ImageTextButtonListCell.GetComponent<ImageTextButtonListCell>();
+            GameObject cellObj = this.listDialogComponent.addImageTextButtonListCell(height);
+            ImageTextButtonListCell listCell = cellObj.GetComponent<ImageTextButtonListCell>();
             bool isDisableColor = false;
             string detail = string.Empty;
             UnityAction<ImageTextButtonListCell> act = null;
@@ -407,7 +406,7 @@ public class ShopScene : MonoBehaviour
                         item.getSprite(),
                         act,
                         isDisableColor);
-            height += ((RectTransform)ImageTextButtonListCell.transform).sizeDelta.y;
+            height += ((RectTransform)cellObj.transform).sizeDelta.y;
         }
         if (height <= 0)
         {
@@ -517,8 +516,8 @@ public class ShopScene : MonoBehaviour
                 {
                     continue;
                 }
-                GameObject ImageTextButtonListCell = this.listDialogComponent.addImageTextButtonListCell(height);
-                ImageTextButtonListCell listCell = ImageTextButtonListCell.GetComponent<ImageTextButtonListCell>();
+                GameObject cellObj = this.listDialogComponent.addImageTextButtonListCell(height);
+                ImageTextButtonListCell listCell = cellObj.GetComponent<ImageTextButtonListCell>();
                 ItemModel iabHaveItem = GameManager.Instance.loadItem(item.id);
                 string detail = string.Empty;
                 UnityAction<ImageTextButtonListCell> act = null;
@@ -586,7 +585,7 @@ public class ShopScene : MonoBehaviour
                     item.getSprite(),
                     act,
                     isDisableColor);
-                height += ((RectTransform)ImageTextButtonListCell.transform).sizeDelta.y;
+                height += ((RectTransform)cellObj.transform).sizeDelta.y;
             }
             if (height <= 0)
             {
@@ -625,8 +624,8 @@ public class ShopScene : MonoBehaviour
         this.listDialogComponent.clearListDialog();
         foreach (ItemModel model in sellModelList)
         {
-            GameObject ImageTextButtonListCell = this.listDialogComponent.addImageTextButtonListCell(height);
-            ImageTextButtonListCell listCell = ImageTextButtonListCell.GetComponent<ImageTextButtonListCell>();
+            GameObject cellObj = this.listDialogComponent.addImageTextButtonListCell(height);
+            ImageTextButtonListCell listCell = cellObj.GetComponent<ImageTextButtonListCell>();
             ItemTable item = model.getTable();
             listCell.initCellParameter(
                         model.id,
@@ -679,7 +678,7 @@ public class ShopScene : MonoBehaviour
                             });
                         }
             );
-            height += ((RectTransform)ImageTextButtonListCell.transform).sizeDelta.y;
+            height += ((RectTransform)cellObj.transform).sizeDelta.y;
         }
         RectTransform t = (RectTransform)this.listDialogComponent.gameObject.transform;
         t.sizeDelta = new Vector3(t.sizeDelta.x, height);

@@ -497,7 +497,7 @@ public class StartScene : MonoBehaviour {
 		dialog.canvas = canvas;
 
 		// モーダルダイアログ非表示時のイベント登録
-		UnityAction clsedAct = () => {
+		UnityAction closedAct = () => {
 
 			// ボタンロック中を解除
 			isBtnLock = false;
@@ -507,7 +507,7 @@ public class StartScene : MonoBehaviour {
 		};
 
 		// モーダルダイアログを生成
-		GameManager.Instance.showDialog(GameManager.Instance.createModalDialog(canvas, null, prefab, "ゲーム設定"), clsedAct);
+		GameManager.Instance.showDialog(GameManager.Instance.createModalDialog(canvas, null, prefab, "ゲーム設定"), closedAct);
 	}
 
 	/// <summary>

@@ -321,7 +321,7 @@ public class SummonScene : MonoBehaviour {
 					if (remainTime > 0) {
 					this.trippingCellList.Add(cellComponent);
 						detail = "\n    <size=28><color=#088>治療中 @" + this.secondToStr(remainTime) + "</color></size>";
-						cellAction = new UnityAction<ImageTextButtonListCell>(this.cancellRest);							
+						cellAction = new UnityAction<ImageTextButtonListCell>(this.cancelRest);							
 					} else {
 						detail = "\n    <size=28><color=#070>治療完了！</color></size>";
 						cellAction = (ImageTextButtonListCell cellComp)=>{
@@ -367,8 +367,8 @@ public class SummonScene : MonoBehaviour {
 			GameManager.Instance.showMessageDialog(canvas, gameObject, "治療が必要な娘がいません。");
 		} else {
 			// 表示リストの大きさを適正化
-			RectTransform sizeDelta = (RectTransform)listDialog.gameObject.transform;
-			sizeDelta.sizeDelta=new Vector3(sizeDelta.sizeDelta.x, listHeightSum, 0f);
+			RectTransform listDialogRect = (RectTransform)listDialog.gameObject.transform;
+			listDialogRect.sizeDelta=new Vector3(listDialogRect.sizeDelta.x, listHeightSum, 0f);
 
 			ModalDialog modalDialog = GameManager.Instance.createModalDialog(canvas, gameObject, listDialog.gameObject, "【治療封印】");
 			modalDialog.showedAction = (()=>{
@@ -383,7 +383,7 @@ public class SummonScene : MonoBehaviour {
 	/// <summary>
 	/// キャンセル：治療封印を解く
 	/// </summary>
-	private void cancellRest(ImageTextButtonListCell cell) {
+	private void cancelRest(ImageTextButtonListCell cell) {
 
 		CharacterModel chara = GameManager.Instance.loadMember(cell.id);
 		ConfirmDialogView confirmDialog = GameManager.Instance.createConfirmDialog( chara.demiName + "の\n治療封印を解除しますか？", "封印解除");
@@ -484,7 +484,7 @@ public class SummonScene : MonoBehaviour {
 
 			// リスト行に反映
 			cell.detail.SetText("\n    <size=28><color=#088>治療中 @" + this.secondToStr(restSecond) + "</color></size>");
-			cell.setCellBtnAction(this.cancellRest);
+			cell.setCellBtnAction(this.cancelRest);
 			// 治療中リストに追加
 			trippingCellList.Add(cell);
 			header.setHeaderStatus();
@@ -612,8 +612,8 @@ public class SummonScene : MonoBehaviour {
 		}
 
 		// 表示リストの大きさを適正化
-		RectTransform sizeDelta = (RectTransform)listDialog.gameObject.transform;
-		sizeDelta.sizeDelta=new Vector3(sizeDelta.sizeDelta.x, listHeightSum, 0f);
+		RectTransform listDialogRect = (RectTransform)listDialog.gameObject.transform;
+		listDialogRect.sizeDelta=new Vector3(listDialogRect.sizeDelta.x, listHeightSum, 0f);
 
 		ModalDialog modalDialog = GameManager.Instance.createModalDialog(canvas, gameObject, listDialog.gameObject, "【習得スキル】");
 		modalDialog.showedAction = (()=>{
@@ -651,9 +651,9 @@ public class SummonScene : MonoBehaviour {
 					summonItem = candidateSummonGoodList[0];
 				}
 			} else if (cTable.type == (int)CharacterModel.TYPE.NEUTRAL) {
-				List<ItemModel> candidateSummonNutralList = GameManager.Instance.getHaveItemList(ItemModel.ITEM_TYPE.SUMMON_NEUTRAL);
-				if (candidateSummonNutralList.Count > 0) {
-					summonItem = candidateSummonNutralList[0];
+				List<ItemModel> candidateSummonNeutralList = GameManager.Instance.getHaveItemList(ItemModel.ITEM_TYPE.SUMMON_NEUTRAL);
+				if (candidateSummonNeutralList.Count > 0) {
+					summonItem = candidateSummonNeutralList[0];
 				}
 			} else if (cTable.type == (int)CharacterModel.TYPE.BAD) {
 				List<ItemModel> candidateSummonBadList = GameManager.Instance.getHaveItemList(ItemModel.ITEM_TYPE.SUMMON_EVIL);
@@ -760,8 +760,8 @@ public class SummonScene : MonoBehaviour {
 		}
 
 		// 表示リストの大きさを適正化
-		RectTransform sizeDelta = (RectTransform)listDialog.gameObject.transform;
-		sizeDelta.sizeDelta=new Vector3(sizeDelta.sizeDelta.x, listHeightSum, 0f);
+		RectTransform listDialogRect = (RectTransform)listDialog.gameObject.transform;
+		listDialogRect.sizeDelta=new Vector3(listDialogRect.sizeDelta.x, listHeightSum, 0f);
 
 		GameManager.Instance.showDialog(
 			GameManager.Instance.createModalDialog(canvas, gameObject, listDialog.gameObject, "【召喚アイテム選択】")
@@ -1003,8 +1003,8 @@ public class SummonScene : MonoBehaviour {
 		}
 
 		// 表示リストの大きさを適正化
-		RectTransform sizeDelta = (RectTransform)listDialog.gameObject.transform;
-		sizeDelta.sizeDelta=new Vector3(sizeDelta.sizeDelta.x, listHeightSum, 0f);
+		RectTransform listDialogRect = (RectTransform)listDialog.gameObject.transform;
+		listDialogRect.sizeDelta=new Vector3(listDialogRect.sizeDelta.x, listHeightSum, 0f);
 		ModalDialog modalDialog = GameManager.Instance.createModalDialog(canvas, gameObject, listDialog.gameObject, "【パートナー交代】");
 		modalDialog.showedAction = (()=>{
 			foreach(Action a in cellSetAction) {

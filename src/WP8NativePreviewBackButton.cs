@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 public class WP8NativePreviewBackButton : WPNFeaturePreview
 {
     #region フィールド
-    private string initalSceneName = "scene";
+    private string initialSceneName = "scene";
     #endregion
 
     #region メソッド
@@ -21,7 +21,7 @@ public class WP8NativePreviewBackButton : WPNFeaturePreview
         DontDestroyOnLoad(this.gameObject);
         // The scene active when this object wakes becomes the Back target. DontDestroyOnLoad keeps
         // the button alive across every later scene load.
-        initalSceneName = SceneManager.GetActiveScene().name;
+        initialSceneName = SceneManager.GetActiveScene().name;
     }
 
     /// <summary>
@@ -33,13 +33,13 @@ public class WP8NativePreviewBackButton : WPNFeaturePreview
         var size = 120f;
         var x = Screen.width - size * 1.2f;
         var y = size * 0.2f;
-        if (!SceneManager.GetActiveScene().name.Equals(initalSceneName))
+        if (!SceneManager.GetActiveScene().name.Equals(initialSceneName))
         {
             var oldColor = GUI.color;
             GUI.color = Color.green;
             if (GUI.Button(new Rect(x, y, size, size * 0.4f), "Back"))
             {
-                SceneManager.LoadScene(initalSceneName);
+                SceneManager.LoadScene(initialSceneName);
             }
             GUI.color = oldColor;
         }
