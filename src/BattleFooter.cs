@@ -8,8 +8,7 @@ public class BattleFooter : MonoBehaviour {
 	public float actionSec;
 	public BattleScene scene;
 	void Update () {
-		var s = scene;
-		if (s == null || !s.isBattle || s.stopActionFlag) {
+		if (scene == null || !scene.isBattle || scene.stopActionFlag) {
 			return;
 		}
 		if(actionRemainTime > 0){

@@ -59,7 +59,7 @@ public class Common : MonoBehaviour {
         var def = partner.def.ToString();
         var mag = partner.mag.ToString();
         var spd = partner.spd.ToString();
-        var equipedItem = string.Empty;
+        var equippedItem = string.Empty;
 
         if (item != null)
         {
@@ -81,16 +81,16 @@ public class Common : MonoBehaviour {
                     spd = spd + "(+" + itemTable.getPoint() + ")";
                     break;
             }
-            equipedItem = itemTable.name as string;
+            equippedItem = itemTable.name;
         }
         else
         {
-            equipedItem = "なし";
+            equippedItem = "なし";
         }
         // Fifteen lines in a fixed order: name, level, HP, MP, atk, def, mag, spd, skill, item,
         // type, element, condition, love, exp left. Reordering moves every later value.
         return partner.demiName + "\n" + partner.level + "\n" + partner.hp + " / " + partner.maxHp + "\n" + partner.mp + " / " + partner.maxMp + "\n"
-            + atk + "\n" + def + "\n" + mag + "\n" + spd + "\n" + partner.getTable().skill.name + "\n"+ equipedItem + "\n" +
+            + atk + "\n" + def + "\n" + mag + "\n" + spd + "\n" + partner.getTable().skill.name + "\n"+ equippedItem + "\n" +
             CharacterModel.getTypeName(table.type) + "\n" + getElementName(table.element) + "\n" + condition + "\n" + lovePoint + "\nあと"+ partner.nextLevelExp;
     }
 

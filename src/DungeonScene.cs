@@ -134,7 +134,7 @@ public class DungeonScene : MonoBehaviour {
 
 		if (Input.GetMouseButtonDown (0)) { // タップされたとき処理
 			this.touchEffect.Clear ();
-			this.touchEffect.gameObject.transform.position = Camera.main.ScreenToWorldPoint(new UnityEngine.Vector3(Input.mousePosition.x, Input.mousePosition.y, 5.0f));
+			this.touchEffect.gameObject.transform.position = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 5.0f));
 			this.touchEffect.Play ();
 		}
 		if (toBattleScene) {
@@ -575,8 +575,7 @@ public class DungeonScene : MonoBehaviour {
                     SceneManager.Instance.transferDungeon(canvas, this.dungeon);
                 }
             } else if (this.dungeon.id != 18 && UnityEngine.Random.Range (0, 10) < 1) {
-				MonsterModel mm = null;
-				mm = new MonsterModel (117);
+				MonsterModel mm = new MonsterModel (117);
 				mm.spd = dungeonData.partner.spd;
 				monsterList.Add (mm);
 

@@ -588,7 +588,7 @@ public class GameManager : MonoBehaviour
 		// モデルを取得
 		ModalDialog newDialog = dialog.GetComponent<ModalDialog>();
 
-		// mainContensts 設定
+		// mainContents 設定
 		RectTransform mainContentsTransform = mainContents.transform as RectTransform;
 		mainContentsTransform.localPosition = new Vector3(0, 0, 0);
 		mainContentsTransform.localScale = new Vector3(1, 1, 1);
@@ -823,7 +823,7 @@ public class GameManager : MonoBehaviour
 			OnGetUTCDateTime(null);
 			return;
 		}
-			udpClient = new UdpClient();
+		udpClient = new UdpClient();
 		//タイムアウト時間次第で、ネット取得不可の挙動が止まるまでかかる時間が決まる
 		udpClient.Client.SendTimeout = 3000;
 		udpClient.Client.ReceiveTimeout = 3000;
@@ -867,7 +867,7 @@ public class GameManager : MonoBehaviour
 				byte[] sendTimeAry = { recvBuff[43], recvBuff[42], recvBuff[41], recvBuff[40] };
 				byte[] sendMsAry = { recvBuff[47], recvBuff[46], recvBuff[45], recvBuff[44] };
 
-				var origin = new System.DateTime(1900, 1, 1);
+				var origin = new DateTime(1900, 1, 1);
 				var second = (double)BitConverter.ToUInt32(sendTimeAry, 0);
 				var ms = (double)BitConverter.ToUInt32(sendMsAry, 0);
 				ms /= uint.MaxValue;

@@ -123,7 +123,7 @@ public class ModalDialog : MonoBehaviour
         RectTransform contentsRect = this.dialogContents.transform.GetComponent<RectTransform>();
         RectTransform scrollPanelRect = this.scrollPanel.transform.GetComponent<RectTransform>();
 
-        // 初期サイズをヒストリカルする
+        // 初期サイズを保持する
         if (this.defaultDialogBGSize.Equals(Vector2.zero))
         {
             // The prefab size is taken on first show only; a pooled dialog otherwise would keep

@@ -53,11 +53,11 @@ public class ShopScene : MonoBehaviour
             if (Common.IsNullOrWhiteSpace(this.confirmCountField.text) || !long.TryParse(this.confirmCountField.text, out long count) || count <= 0)
             {
                 this.priceText.text = string.Empty;
-                this.confirmCountDialogBtn.image.color = new UnityEngine.Color(0.5f, 0.5f, 0.5f, 0.5f);
+                this.confirmCountDialogBtn.image.color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
             }
             else
             {
-                this.confirmCountDialogBtn.image.color = new UnityEngine.Color(1f, 1f, 1f);
+                this.confirmCountDialogBtn.image.color = new Color(1f, 1f, 1f);
                 this.confirmCount = (int)Math.Min(count, this.confirmCountMax);
                 if (this.confirmCountMax < count)
                 {

@@ -398,7 +398,7 @@ public class StartScene : MonoBehaviour {
 	/// <summary>
 	/// ゲーム起動
 	/// </summary>
-	/// <param name="cell">カット先Id格納セル</param>
+	/// <param name="cell">セーブデータId格納セル</param>
 	private void gameStart (ImageTextButtonListCell cell) {
 
 		// isFading is never cleared in this class. After a slot is picked, every button handler
@@ -420,7 +420,7 @@ public class StartScene : MonoBehaviour {
 			// ダイアログ初期化
 			listDialog.clearListDialog ();
 
-			// 瘴気の出保存データなし
+			// パートナーのいない新規データ
 			if (GameManager.Instance.nowData.partnerId == 0) {
 
 				// ガチャ画面へ遷移

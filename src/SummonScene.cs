@@ -107,7 +107,7 @@ public class SummonScene : MonoBehaviour {
 
 	private void setMessage() {
 		string m = string.Empty;
-		// Add randam message
+		// Add random message
 		switch (UnityEngine.Random.Range(0, 2)) {
 		case 0:
 			m = "怪我をした子の治療も忘れちゃダメですよ！";
@@ -126,7 +126,7 @@ public class SummonScene : MonoBehaviour {
 	private void setMessage(string message) {
 		standCharacter.messageList.Add(message);
 		standCharacter.balloonCloseAction = (()=>{
-			// Add randam message
+			// Add random message
 			setMessage();
 		});
 	}
@@ -179,7 +179,7 @@ public class SummonScene : MonoBehaviour {
 		}
 		if (Input.GetMouseButtonDown(0)) {
 			touchEffect.Clear();
-			touchEffect.gameObject.transform.position = (Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 5)));
+			touchEffect.gameObject.transform.position = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 5));
 			touchEffect.Play();
 		}
 
@@ -321,7 +321,7 @@ public class SummonScene : MonoBehaviour {
 					if (remainTime > 0) {
 					this.trippingCellList.Add(cellComponent);
 						detail = "\n    <size=28><color=#088>治療中 @" + this.secondToStr(remainTime) + "</color></size>";
-						cellAction = new UnityAction<ImageTextButtonListCell>(this.cancelRest);							
+						cellAction = this.cancelRest;							
 					} else {
 						detail = "\n    <size=28><color=#070>治療完了！</color></size>";
 						cellAction = (ImageTextButtonListCell cellComp)=>{
@@ -331,7 +331,7 @@ public class SummonScene : MonoBehaviour {
 			} else if (p.getConditionType() == CharacterModel.CONDITION_TYPE.INJURY) { // 負傷中
 					dialogItem = listDialog.addImageTextButtonListCell(listHeightSum);
 					cellComponent = dialogItem.GetComponent<ImageTextButtonListCell>();
-					cellAction = new UnityAction<ImageTextButtonListCell>(this.rest);
+					cellAction = this.rest;
 					detail = "\n    <size=28><color=#f00>負傷中</color></size>";
 			} else {
 				continue;
@@ -526,7 +526,7 @@ public class SummonScene : MonoBehaviour {
 		cell.detail.SetText(string.Empty);
 		// The row is disabled and its action removed, so the same result cannot be collected
 		// twice.
-		cell.disableCellColor(true);;
+		cell.disableCellColor(true);
 		cell.setCellBtnAction(null);
 		header.setHeaderStatus();
 
@@ -754,7 +754,7 @@ public class SummonScene : MonoBehaviour {
 			ImageTextButtonListCell itemCellComponent = dialogItem.GetComponent<ImageTextButtonListCell>();
 			itemCellComponent.initCellParameter(item.id, title, detail, "所持：" + item.haveCount + "個",
 				itemTableData.getSprite(),
-				new UnityAction<ImageTextButtonListCell>(this.onClickSummonItemBtn)
+				this.onClickSummonItemBtn
 			);
 			listHeightSum += ((RectTransform)dialogItem.transform).sizeDelta.y;
 		}
@@ -975,7 +975,7 @@ public class SummonScene : MonoBehaviour {
 				disableFlag = true;
 			} else {
 				detailAdd = "\n  状態  <color=" + Common.getConditionColorHex(p) + ">" + Common.getConditionName(p) + "</color>";
-				cellAction = new UnityAction<ImageTextButtonListCell>(this.onClickPartnerChange);
+				cellAction = this.onClickPartnerChange;
 			}
 
 			string detail = 
