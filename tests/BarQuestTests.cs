@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>Job 31: the bar's daily kill quests.</summary>
+    /// <summary>The bar's daily kill quests.</summary>
     public class BarQuestTests : GameTest
     {
         [Fact]

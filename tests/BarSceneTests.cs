@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>BarScene: first-visit talk (29), meals (30), dungeon hints (32), catalogues (33).</summary>
+    /// <summary>BarScene: first-visit talk, meals, dungeon hints, catalogues.</summary>
     public class BarSceneTests : GameTest
     {
         /// <summary>Opens slot 1 with the given members (first = partner) and walks from the office to the bar.</summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>Job 23: battles started by a dungeon search.</summary>
+    /// <summary>Battles started by a dungeon search.</summary>
     public class BattleTests : GameTest
     {
         private static List<MonsterModel> Enemies { get { return Game.nowData.dungeon.monsterList; } }

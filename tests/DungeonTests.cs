@@ -3,7 +3,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>Jobs 21 (dungeon menus, return to town) and 22 (search).</summary>
+    /// <summary>The dungeon menus, the return to town and the search.</summary>
     public class DungeonTests : GameTest
     {
         /// <summary>Title -> slot 1 -> office -> move menu -> dungeon list -> 始まりの森 -> 出発する.</summary>

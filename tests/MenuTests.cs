@@ -3,7 +3,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>Job 6: the in-game menu (Header menuBtn -> MenuDialog).</summary>
+    /// <summary>The in-game menu (Header menuBtn -> MenuDialog).</summary>
     public class MenuTests : GameTest
     {
         /// <summary>Closes the dialog opened last (the last close button on screen).</summary>

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>Jobs 15-20: OfficeScene (status, equipment, expedition, items, heal skill, talk).</summary>
+    /// <summary>OfficeScene (status, equipment, expedition, items, heal skill, talk).</summary>
     public class OfficeSceneTests : GameTest
     {
         private static CharacterModel Partner { get { return Game.loadPartner(); } }

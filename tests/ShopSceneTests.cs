@@ -2,7 +2,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>ShopScene: first-visit gift (24), buy for gold (25), trade 稀鉱石 (26), sell (28).</summary>
+    /// <summary>ShopScene: first-visit gift, buy for gold, trade 稀鉱石, sell.</summary>
     public class ShopSceneTests : GameTest
     {
         private static ShopScene Shop { get { return UnityEngine.Object.FindObjectOfType<ShopScene>(); } }

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>Jobs 9-14: SummonScene (tutorial, summon, healing, heal skills, partner change, move menu).</summary>
+    /// <summary>SummonScene (tutorial, summon, healing, heal skills, partner change, move menu).</summary>
     public class SummonSceneTests : GameTest
     {
         /// <summary>Summons with the book in the given row of the book list, then waits out the animation.</summary>

@@ -6,8 +6,8 @@ using Xunit;
 
 namespace GameTests
 {
-    /// <summary>Two mended slips: the start button's fade-in and the dungeon search's group size.</summary>
-    public class SlipTests : GameTest
+    /// <summary>The start button's fade-in and the dungeon search's group size.</summary>
+    public class FadeInAndSearchTests : GameTest
     {
         [Fact]
         public void StartButtonFadesInFromItsOwnAlpha()
