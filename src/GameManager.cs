@@ -804,7 +804,7 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public void getUTCDateTime(UnityAction<DateTime?> OnGetUTCDateTime)
 	{
-		if (dateTimeThread != null)
+		if (dateTimeThread != null || udpClient != null)
 		{
 			releaseThread();
 			// 中断したスレッドは通信を閉じないので、ここで閉じて前の要求の待ちを終わらせる
@@ -813,13 +813,6 @@ public class GameManager : MonoBehaviour
 				udpClient.Close();
 				udpClient = null;
 			}
-			OnGetUTCDateTime(null);
-			return;
-		}
-		if (udpClient != null)
-		{
-			udpClient.Close();
-			udpClient = null;
 			OnGetUTCDateTime(null);
 			return;
 		}
